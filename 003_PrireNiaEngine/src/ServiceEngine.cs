@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using PrireNia.Common.Dto;
-using PrireNia.Common.Exceptions;
 using PrireNia.Common.Services.Interfaces;
 using PrireNia.Common.Services.Ipc;
 using PrireNia.Common.Services.Ipc.Interfaces;
