@@ -2,8 +2,10 @@ using RestSharp;
 using RestSharp.Serializers.NewtonsoftJson;
 
 using System;
+using System.Configuration;
 using System.ServiceProcess;
 
+using PrireNia.Common;
 using PrireNia.Common.Services;
 using PrireNia.Common.Services.Interfaces;
 using PrireNia.Common.Services.Ipc;
@@ -34,7 +36,7 @@ namespace PrireNia.Service
 
                 // One REST client is shared by the fax service; Newtonsoft JSON must be registered
                 // on it before any request is made.
-                IRestClient restClient = new RestClient("https://api2.fax-gateway.example/REST");
+                IRestClient restClient = new RestClient(ConfigurationManager.AppSettings["PrireNiaApiBaseUri"] ?? Constants.PrireNiaApiBaseUri);
                 restClient.UseNewtonsoftJson();
                 IPrireNiaService prireNiaService = new PrireNiaService(_logService, restClient);
                 // The two pipe names differ: the service sends to the dashboard's listener pipe

@@ -62,7 +62,8 @@ namespace PrireNia.Common.Watchers
             _startDelay = startDelay;
             _isFirstRun = true;
             _cancelSource = new CancellationTokenSource();
-            new Thread(WatcherCycle).Start();
+            // A background thread, so a running watcher does not keep the process alive after stop.
+            new Thread(WatcherCycle) { IsBackground = true }.Start();
         }
 
         public void Stop()
