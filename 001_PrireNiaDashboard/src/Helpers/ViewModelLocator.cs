@@ -1,8 +1,10 @@
 using System;
+using System.Configuration;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using RestSharp;
 using RestSharp.Serializers.NewtonsoftJson;
+using PrireNia.Common;
 using PrireNia.Common.Services;
 using PrireNia.Common.Services.Interfaces;
 using PrireNia.Common.Services.Ipc;
@@ -128,7 +130,7 @@ namespace PrireNia.Dashboard.Helpers
         {
             // Base address of the remote REST API. All requests through this client are relative
             // to it.
-            var client = new RestClient("https://api2.faxservice.example/REST");
+            var client = new RestClient(ConfigurationManager.AppSettings["PrireNiaApiBaseUri"] ?? Constants.PrireNiaApiBaseUri);
             client.UseNewtonsoftJson();
 
             return client;

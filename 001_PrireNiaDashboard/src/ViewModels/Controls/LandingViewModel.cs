@@ -87,7 +87,7 @@ namespace PrireNia.Dashboard.ViewModels.Controls
 
             FileFormatList = new[]
             {
-                FaxFormat.Tif,
+                FaxFormat.Tiff,
                 FaxFormat.Pdf
             };
             RefreshPrintersListCommand = new RelayCommand(RefreshPrintersList);
