@@ -121,53 +121,53 @@ namespace PrireNia.Tests
         }
 
         [Fact]
-        public void FaxListStartsAtTheDateInTheAskedDirection()
+        public async System.Threading.Tasks.Task FaxListStartsAtTheDateInTheAskedDirection()
         {
             var client = _server.NewClient();
 
-            var (inbound, error) = client.GetFaxList("demo", "demo-pass", FaxServerProcess.LineId,
-                new DateTime(2026, 12, 2), true, CancellationToken.None).Result;
+            var (inbound, error) = await client.GetFaxList("demo", "demo-pass", FaxServerProcess.LineId,
+                new DateTime(2026, 12, 2), true, CancellationToken.None);
             Assert.Null(error);
             var fax = Assert.Single(inbound).ItemId;
             Assert.Equal("fax-2", fax.Id);
             Assert.Equal(new DateTime(2026, 12, 2, 10, 0, 0), fax.Date);
 
-            var (outbound, _) = client.GetFaxList("demo", "demo-pass", FaxServerProcess.LineId,
-                DateTime.MinValue, false, CancellationToken.None).Result;
+            var (outbound, _) = await client.GetFaxList("demo", "demo-pass", FaxServerProcess.LineId,
+                DateTime.MinValue, false, CancellationToken.None);
             Assert.Equal("fax-9", Assert.Single(outbound).ItemId.Id);
         }
 
         [Fact]
-        public void DocumentComesInTheFormatItIsHeldInAndOtherFormatsGiveAnError()
+        public async System.Threading.Tasks.Task DocumentComesInTheFormatItIsHeldInAndOtherFormatsGiveAnError()
         {
             var client = _server.NewClient();
             var fax = new FaxIdItem { Id = "fax-1" };
 
-            var (pages, error) = client.GetFaxDocumentFiles("demo", "demo-pass", FaxServerProcess.LineId, fax,
-                FaxFormat.Pdf, CancellationToken.None).Result;
+            var (pages, error) = await client.GetFaxDocumentFiles("demo", "demo-pass", FaxServerProcess.LineId, fax,
+                FaxFormat.Pdf, CancellationToken.None);
             Assert.Null(error);
             Assert.Equal("%PDF-1.4 one", System.Text.Encoding.ASCII.GetString(Assert.Single(pages).Bytes));
             Assert.Equal(FaxFormat.Pdf, pages[0].Format);
 
-            var (none, tiffError) = client.GetFaxDocumentFiles("demo", "demo-pass", FaxServerProcess.LineId, fax,
-                FaxFormat.Tiff, CancellationToken.None).Result;
+            var (none, tiffError) = await client.GetFaxDocumentFiles("demo", "demo-pass", FaxServerProcess.LineId, fax,
+                FaxFormat.Tiff, CancellationToken.None);
             Assert.Null(none);
             Assert.Contains("Fax fax-1 is not held as tiff", tiffError);
         }
 
         [Fact]
-        public void RemovedFaxIsGoneFromTheAccount()
+        public async System.Threading.Tasks.Task RemovedFaxIsGoneFromTheAccount()
         {
             var client = _server.NewClient();
 
-            Assert.Null(client.MarkFaxDocumentAsRemoved("demo", "demo-pass", FaxServerProcess.LineId,
-                new FaxIdItem { Id = "fax-1" }, CancellationToken.None).Result);
+            Assert.Null(await client.MarkFaxDocumentAsRemoved("demo", "demo-pass", FaxServerProcess.LineId,
+                new FaxIdItem { Id = "fax-1" }, CancellationToken.None));
 
-            var (list, _) = client.GetFaxList("demo", "demo-pass", FaxServerProcess.LineId, DateTime.MinValue, true,
-                CancellationToken.None).Result;
+            var (list, _) = await client.GetFaxList("demo", "demo-pass", FaxServerProcess.LineId, DateTime.MinValue, true,
+                CancellationToken.None);
             Assert.Equal(new[] { "fax-2" }, list.Select(d => d.ItemId.Id));
-            Assert.NotNull(client.MarkFaxDocumentAsRemoved("demo", "demo-pass", FaxServerProcess.LineId,
-                new FaxIdItem { Id = "fax-1" }, CancellationToken.None).Result);
+            Assert.NotNull(await client.MarkFaxDocumentAsRemoved("demo", "demo-pass", FaxServerProcess.LineId,
+                new FaxIdItem { Id = "fax-1" }, CancellationToken.None));
         }
 
         [Fact]
