@@ -69,7 +69,7 @@ namespace PrireNia.Common.Services.Ipc
             if (_disposed)
                 return;
 
-            _ipcListener.StopListen();
+            Stop();
             _ipcListener.ExceptionThrown -= OnExceptionThrown;
             _disposed = true;
         }
