@@ -37,6 +37,7 @@ namespace PrireNia.Dashboard.ViewModels.Controls
         private bool _isPrintQueueDialogShown;
         private bool _isResync;
         private string _sinceLastPrint;
+        private bool _printerHasIssue;
         private string _sinceLastSave;
 
         private bool _prevIsPrintEnabled;
@@ -204,7 +205,11 @@ namespace PrireNia.Dashboard.ViewModels.Controls
 
         #region PrinterHasIssue Property
 
-        public bool PrinterHasIssue { get; private set; }
+        public bool PrinterHasIssue
+        {
+            get => _printerHasIssue;
+            private set => Set(ref _printerHasIssue, value);
+        }
 
         #endregion
 
@@ -624,8 +629,8 @@ namespace PrireNia.Dashboard.ViewModels.Controls
                     return;
 
                 // The flag is set before the service call so that folder choice, deletion and a
-                // second resync are disabled at once. It is cleared again only on an error message
-                // here, or later by OnResyncFinished.
+                // second resync are disabled at once. It is cleared again on an error message
+                // here, or later by OnResyncFinished or OnResyncErrorOccured.
                 IsResync = true;
                 SinceLastSave = "Start to resync...";
 
@@ -804,8 +809,6 @@ namespace PrireNia.Dashboard.ViewModels.Controls
                 // SetSinceTimes finishes synchronously, so this Wait returns at once. It runs on
                 // the UI thread here.
                 SetSinceTimes(CancellationToken.None).Wait();
-                // PrinterHasIssue has no change notification. The binding sees the new value only
-                // when it re-reads the property.
                 PrinterHasIssue = info.PrintErrorOccurs;
             });
         }
@@ -834,6 +837,7 @@ namespace PrireNia.Dashboard.ViewModels.Controls
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 _windowsManager.ShowError(errorMessage, "Resync error", "OK");
+                IsResync = false;
             });
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using PrireNia.Common.Services.Ipc.Interfaces;
@@ -108,7 +110,18 @@ namespace PrireNia.Common.Services.Ipc.NamedPipes
 
         private NamedPipeServerStream NewPipe()
         {
-            return new NamedPipeServerStream(Name, PipeDirection.InOut, 2, PipeTransmissionMode.Byte);
+            // Mono has no pipe security; there the pipe keeps its default access.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return new NamedPipeServerStream(Name, PipeDirection.InOut, 2, PipeTransmissionMode.Byte);
+
+            // The service (LocalSystem) and the dashboard (the user) reach each other's pipes.
+            var security = new PipeSecurity();
+            security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
+                PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User,
+                PipeAccessRights.FullControl, AccessControlType.Allow));
+            return new NamedPipeServerStream(Name, PipeDirection.InOut, 2, PipeTransmissionMode.Byte,
+                PipeOptions.None, 0, 0, security);
         }
 
         public void Dispose()
