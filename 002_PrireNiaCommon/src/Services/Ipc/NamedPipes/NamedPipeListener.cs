@@ -16,6 +16,9 @@ namespace PrireNia.Common.Services.Ipc.NamedPipes
     public class NamedPipeListener : IIpcListener
     {
         private readonly object _locker = new object();
+        // Mono has no pipe security; there the pipes keep their default access.
+        private readonly PipeSecurity _pipeSecurity =
+            Environment.OSVersion.Platform == PlatformID.Win32NT ? NewPipeSecurity() : null;
         private Func<string, string> _processMessageFunc;
         private Thread _thread;
         private volatile bool _listening;
@@ -110,18 +113,23 @@ namespace PrireNia.Common.Services.Ipc.NamedPipes
 
         private NamedPipeServerStream NewPipe()
         {
-            // Mono has no pipe security; there the pipe keeps its default access.
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-                return new NamedPipeServerStream(Name, PipeDirection.InOut, 2, PipeTransmissionMode.Byte);
+            return _pipeSecurity == null
+                ? new NamedPipeServerStream(Name, PipeDirection.InOut, 2, PipeTransmissionMode.Byte)
+                : new NamedPipeServerStream(Name, PipeDirection.InOut, 2, PipeTransmissionMode.Byte,
+                    PipeOptions.None, 0, 0, _pipeSecurity);
+        }
 
-            // The service (LocalSystem) and the dashboard (the user) reach each other's pipes.
+        /// <summary>
+        /// The service (LocalSystem) and the dashboard (the user) reach each other's pipes.
+        /// </summary>
+        private static PipeSecurity NewPipeSecurity()
+        {
             var security = new PipeSecurity();
             security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
                 PipeAccessRights.ReadWrite, AccessControlType.Allow));
-            security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User,
-                PipeAccessRights.FullControl, AccessControlType.Allow));
-            return new NamedPipeServerStream(Name, PipeDirection.InOut, 2, PipeTransmissionMode.Byte,
-                PipeOptions.None, 0, 0, security);
+            using (var identity = WindowsIdentity.GetCurrent())
+                security.AddAccessRule(new PipeAccessRule(identity.User, PipeAccessRights.FullControl, AccessControlType.Allow));
+            return security;
         }
 
         public void Dispose()
