@@ -7,6 +7,7 @@ using PrireNia.Common.Services.Ipc;
 using PrireNia.Common.Services.Ipc.NamedPipes;
 using PrireNia.Dashboard.Helpers.Interfaces;
 using PrireNia.Dashboard.Models.Services;
+using PrireNia.Dashboard.Models.Services.Interfaces;
 using Xunit;
 using DashboardStorage = PrireNia.Dashboard.Models.Services.LocalStorageService;
 
@@ -19,6 +20,14 @@ namespace PrireNia.Tests
             public int Quits;
 
             public void QuitApplication() => Quits++;
+        }
+
+        private class LockSettings : ILockScreenSettings
+        {
+            public bool LockScreenEnabled => true;
+            public int LockScreenDelay => 0;
+            public SecureString LockScreenPin => Secure("1234");
+            public event EventHandler<bool> LockScreenEnabledChanged { add { } remove { } }
         }
 
         private static SecureString Secure(string text)
@@ -70,6 +79,19 @@ namespace PrireNia.Tests
                 Assert.True(loginService.Login("demo", Secure("demo-pass"), false).Item1);
                 Assert.Equal("", loginService.SavedUserName);
                 Assert.Equal(new[] { true, false, true }, changes);
+            }
+        }
+
+        [Fact]
+        public void IdleLockStillLocksWhenTheWatcherIsStoppedAndStartedAtOnce()
+        {
+            using (var lockScreenService = new LockScreenService(new LogService(), null, new LockSettings()))
+            {
+                lockScreenService.Start();
+                System.Threading.Thread.Sleep(200);
+                lockScreenService.Stop();
+                lockScreenService.Start();
+                EngineHost.WaitUntil(() => lockScreenService.State == LockScreenService.ScreenState.Locked, 5);
             }
         }
 

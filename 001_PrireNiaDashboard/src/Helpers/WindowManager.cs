@@ -164,14 +164,17 @@ namespace PrireNia.Dashboard.Helpers {
                 EnableRaisingEvents = true
             };
             process.Start();
+            process.Dispose();
         }
 
         private void OnShowPrintQueueProcessExited(object sender, EventArgs e) {
             // Exited is raised on a thread-pool thread, so PrintQueueDialogClosed subscribers do
             // not run on the UI thread.
-            _showPrintQueueProcess.Exited -= OnShowPrintQueueProcessExited;
-            _showPrintQueueProcess.Dispose();
-            _showPrintQueueProcess = null;
+            var process = (System.Diagnostics.Process)sender;
+            process.Exited -= OnShowPrintQueueProcessExited;
+            process.Dispose();
+            if (_showPrintQueueProcess == process)
+                _showPrintQueueProcess = null;
             PrintQueueDialogClosed?.Invoke(this, EventArgs.Empty);
         }
         #endregion

@@ -157,19 +157,19 @@ namespace PrireNia.Dashboard.Models.Services
                 _started = true;
             }
 
-            _lockCancelSource = new CancellationTokenSource();
+            var lockCancelSource = _lockCancelSource = new CancellationTokenSource();
             AdjustLockTime();
-            Task.Run(WatcherAction, _lockCancelSource.Token);
+            Task.Run(() => WatcherAction(lockCancelSource), lockCancelSource.Token);
         }
 
         public void Stop()
         {
             lock(_startLocker)
             {
+                // Stopping also cancels a pending freeze, even when no watcher runs.
+                _delayCancelSource?.Cancel();
                 if(!_started)
                     return;
-                // Stopping also cancels a pending freeze.
-                _delayCancelSource?.Cancel();
                 _lockCancelSource?.Cancel();
                 _started = false;
             }
@@ -226,15 +226,15 @@ namespace PrireNia.Dashboard.Models.Services
         /// Polls once a second against _lockTime, which input keeps pushing forward. The lock
         /// therefore lands within about a second of the deadline.
         /// </summary>
-        private void WatcherAction()
+        private void WatcherAction(CancellationTokenSource lockCancelSource)
         {
             try
             {
                 while (true)
                 {
-                    Task.Delay(TimeSpan.FromSeconds(1), _lockCancelSource.Token)
-                        .Wait(_lockCancelSource.Token);
-                    _lockCancelSource.Token.ThrowIfCancellationRequested();
+                    Task.Delay(TimeSpan.FromSeconds(1), lockCancelSource.Token)
+                        .Wait(lockCancelSource.Token);
+                    lockCancelSource.Token.ThrowIfCancellationRequested();
                     lock (_actionLocker)
                     {
                         DateTime current = DateTime.Now;
@@ -243,7 +243,7 @@ namespace PrireNia.Dashboard.Models.Services
                     }
                 }
                 // Checked again so a Stop that arrives after the loop ends does not lock.
-                _lockCancelSource.Token.ThrowIfCancellationRequested();
+                lockCancelSource.Token.ThrowIfCancellationRequested();
                 Lock();
             }
             catch (OperationCanceledException){}
@@ -254,12 +254,15 @@ namespace PrireNia.Dashboard.Models.Services
             finally
             {
                 // Clearing _started here lets UnlockScreen start a new watcher after this one has
-                // locked.
+                // locked. A watcher started after a Stop has its own source and keeps _started.
                 lock (_startLocker)
                 {
-                    _lockCancelSource.Dispose();
-                    _lockCancelSource = null;
-                    _started = false;
+                    lockCancelSource.Dispose();
+                    if (_lockCancelSource == lockCancelSource)
+                    {
+                        _lockCancelSource = null;
+                        _started = false;
+                    }
                 }
             }
         }

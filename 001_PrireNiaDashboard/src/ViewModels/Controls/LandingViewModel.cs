@@ -149,8 +149,7 @@ namespace PrireNia.Dashboard.ViewModels.Controls
             get => _titleVm.SelectedFax?.Settings?.IsPrintEnabled == true;
             set
             {
-                // This check does not cover null Settings, unlike the other setters.
-                if (_titleVm.SelectedFax == null ||
+                if (_titleVm.SelectedFax?.Settings == null ||
                     _titleVm.SelectedFax.Settings.IsPrintEnabled == value)
                     return;
 
@@ -629,8 +628,8 @@ namespace PrireNia.Dashboard.ViewModels.Controls
                     return;
 
                 // The flag is set before the service call so that folder choice, deletion and a
-                // second resync are disabled at once. It is cleared again on an error message
-                // here, or later by OnResyncFinished or OnResyncErrorOccured.
+                // second resync are disabled at once. It is cleared again on an error message or
+                // an exception here, or later by OnResyncFinished or OnResyncErrorOccured.
                 IsResync = true;
                 SinceLastSave = "Start to resync...";
 
@@ -648,6 +647,8 @@ namespace PrireNia.Dashboard.ViewModels.Controls
             {
                 _logService.Error(ex, "LandingViewModel.StartResync() error");
                 _windowsManager.ShowError(ex.Message, "Error", "OK");
+
+                IsResync = false;
             }
         }
 
@@ -794,7 +795,7 @@ namespace PrireNia.Dashboard.ViewModels.Controls
             // refresh only if that fax is currently selected.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var selectedFax = _titleVm.FaxList.FirstOrDefault(fvm => fvm.Settings.Id == info.FaxDeviceId);
+                var selectedFax = _titleVm.FaxList.FirstOrDefault(fvm => fvm.Settings?.Id == info.FaxDeviceId);
                 if (selectedFax?.Settings == null)
                     return;
 
