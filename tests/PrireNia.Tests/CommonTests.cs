@@ -120,6 +120,72 @@ namespace PrireNia.Tests
             Assert.Contains(log.Errors, e => e.Contains("TestWatcher") && e.Contains("boom"));
         }
 
+        [Fact]
+        public void WatcherStartedTwiceOrStoppedDuringItsStartDelayRunsOnceOrNot()
+        {
+            var runs = 0;
+            using (var watcher = new CycleWatcher(new LogService(), TimeSpan.FromSeconds(30), _ =>
+                   {
+                       Interlocked.Increment(ref runs);
+                       return Task.CompletedTask;
+                   }, "TestWatcher"))
+            {
+                watcher.Start(TimeSpan.FromMilliseconds(300));
+                watcher.Start(TimeSpan.FromMilliseconds(300));
+                Thread.Sleep(1000);
+                Assert.Equal(1, runs);
+
+                Assert.True(watcher.StopAndWaitFinish());
+                watcher.Start(TimeSpan.FromMilliseconds(300));
+                Assert.True(watcher.StopAndWaitFinish());
+                Thread.Sleep(600);
+                Assert.Equal(1, runs);
+            }
+        }
+
+        [Fact]
+        public void WatcherRestartedWhileItsActionFinishesRunsOneCycle()
+        {
+            var runs = 0;
+            using (var watcher = new CycleWatcher(new LogService(), TimeSpan.FromSeconds(1), _ =>
+                   {
+                       Interlocked.Increment(ref runs);
+                       Thread.Sleep(300);
+                       return Task.CompletedTask;
+                   }, "TestWatcher"))
+            {
+                watcher.Start();
+                EngineHost.WaitUntil(() => runs == 1, 5);
+                watcher.Stop();
+                watcher.Start();
+                EngineHost.WaitUntil(() => runs >= 3, 5);
+                Thread.Sleep(300);
+                Assert.Equal(3, runs);
+                Assert.True(watcher.StopAndWaitFinish());
+            }
+        }
+
+        [Fact]
+        public async Task WatcherRefreshReturnsAfterTheNextRunEvenWhenItFails()
+        {
+            var runs = 0;
+            using (var watcher = new CycleWatcher(new LogService(), TimeSpan.FromSeconds(30), _ =>
+                   {
+                       Thread.Sleep(300);
+                       if (Interlocked.Increment(ref runs) > 1)
+                           throw new InvalidOperationException("boom");
+                       return Task.CompletedTask;
+                   }, "TestWatcher"))
+            {
+                watcher.Start();
+                EngineHost.WaitUntil(() => runs == 1, 5);
+                Thread.Sleep(100);
+                var refresh = watcher.Refresh(CancellationToken.None);
+                Assert.Same(refresh, await Task.WhenAny(refresh, Task.Delay(5000)));
+                Assert.Equal(2, runs);
+            }
+        }
+
         private class RecordingLog : LogService, ILogService
         {
             public readonly List<string> Errors = new List<string>();

@@ -51,19 +51,24 @@ namespace PrireNia.Common.Watchers
             if (Disposed)
                 throw new ObjectDisposedException("Watcher");
 
+            CancellationTokenSource cancelSource;
             lock (_startLocker)
             {
                 if (Started)
                 {
                     return;
                 }
+                // Set here, before the start delay, so a second Start or a Stop during the delay
+                // finds the watcher started.
+                Started = true;
+                _finished = false;
+                cancelSource = _cancelSource = new CancellationTokenSource();
             }
 
             _startDelay = startDelay;
             _isFirstRun = true;
-            _cancelSource = new CancellationTokenSource();
             // A background thread, so a running watcher does not keep the process alive after stop.
-            new Thread(WatcherCycle) { IsBackground = true }.Start();
+            new Thread(() => WatcherCycle(cancelSource)) { IsBackground = true }.Start();
         }
 
         public void Stop()
@@ -83,6 +88,8 @@ namespace PrireNia.Common.Watchers
         {
             await Task.Run(() =>
             {
+                // Reset first, so this caller waits for a run that ends after the call.
+                _refreshHandler.Reset();
                 _waitHandler.Set();
                 // The token only ends this caller's wait; it does not cancel the running action.
                 _refreshHandler.Wait(cancelToken);
@@ -109,46 +116,52 @@ namespace PrireNia.Common.Watchers
             return _finished;
         }
 
-        private async void WatcherCycle()
+        private async void WatcherCycle(CancellationTokenSource cancelSource)
         {
             if (_isFirstRun)
             {
                 _isFirstRun = false;
-                await Task.Delay(_startDelay);
-            }
-            lock (_startLocker)
-            {
-                // Started becomes true only after the start delay has elapsed.
-                Started = true;
-                _finished = false;
+                // A Stop during the start delay ends it, and the first step then ends the loop.
+                try
+                {
+                    await Task.Delay(_startDelay, cancelSource.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                }
             }
 
             while (true)
             {
                 DateTime startTime = DateTime.Now;
 
-                if (await ProcessLoopStep())
+                if (await ProcessLoopStep(cancelSource.Token))
                     break;
-                if (ProcessLoopStepEnd(startTime))
+                if (ProcessLoopStepEnd(startTime, cancelSource.Token))
                     break;
             }
 
             lock (_startLocker)
             {
-                _cancelSource.Dispose();
-                _cancelSource = null;
-                _finished = true;
+                cancelSource.Dispose();
+                // After a Stop and a new Start, the new cycle owns _cancelSource and _finished.
+                if (_cancelSource == cancelSource)
+                {
+                    _cancelSource = null;
+                    _finished = true;
+                }
             }
         }
 
-        private async Task<bool> ProcessLoopStep()
+        private async Task<bool> ProcessLoopStep(CancellationToken cancelToken)
         {
             try
             {
+                cancelToken.ThrowIfCancellationRequested();
                 // Reset before and set after the action, so a Refresh caller is released only once
-                // a full run has completed.
+                // a full run has completed, or has failed.
                 _refreshHandler.Reset();
-                await WatcherAction(_cancelSource.Token);
+                await WatcherAction(cancelToken);
                 _refreshHandler.Set();
             }
             catch (OperationCanceledException)
@@ -159,11 +172,12 @@ namespace PrireNia.Common.Watchers
             catch (Exception ex)
             {
                 HandleWatchException(ex);
+                _refreshHandler.Set();
             }
-            return _cancelSource.Token.IsCancellationRequested;
+            return cancelToken.IsCancellationRequested;
         }
 
-        private bool ProcessLoopStepEnd(DateTime startTime)
+        private bool ProcessLoopStepEnd(DateTime startTime, CancellationToken cancelToken)
         {
             try
             {
@@ -183,7 +197,7 @@ namespace PrireNia.Common.Watchers
                     return true;
                 // Refresh sets this handle to cut the wait short; resetting it afterwards keeps
                 // the next wait from returning immediately.
-                _waitHandler.Wait(waitPeriod, _cancelSource.Token);
+                _waitHandler.Wait(waitPeriod, cancelToken);
                 _waitHandler.Reset();
             }
             catch (OperationCanceledException)
@@ -193,7 +207,7 @@ namespace PrireNia.Common.Watchers
             {
                 HandleWatchException(ex);
             }
-            return _cancelSource.Token.IsCancellationRequested;
+            return cancelToken.IsCancellationRequested;
         }
 
         protected virtual void Dispose(bool disposing)
