@@ -88,10 +88,11 @@ namespace PrireNia.Engine
             {
                 _logService.Trace("Start to stop the PrireNia engine...");
 
-                // Detaching the handlers stops further dashboard messages and settings writes from
-                // these watchers.
+                // The watchers are stopped, and their handlers detached, so they neither poll nor
+                // send dashboard messages or write settings after the stop.
                 foreach (var faxWatcher in _faxWatchers)
                 {
+                    faxWatcher.Stop();
                     faxWatcher.FaxListProcessed -= OnFaxListProcessed;
                     faxWatcher.ResyncStarted -= OnResyncStarted;
                     faxWatcher.ResyncProgressChanged -= OnResyncFaxProcessed;
@@ -255,16 +256,16 @@ namespace PrireNia.Engine
                 // DeviceId and DeviceName are not copied; the existing values are kept.
                 existSettings.IsSaveEnabled = settings.IsSaveEnabled;
 
-                // A path is registered only when the folder was empty and is now set; other path
-                // changes register nothing here.
-                if (string.IsNullOrEmpty(existSettings.PrimaryFolder) && !string.IsNullOrEmpty(settings.PrimaryFolder))
+                // A changed path is registered; AddStorageDevice skips an empty path and a device
+                // it already has.
+                if (existSettings.PrimaryFolder != settings.PrimaryFolder)
                 {
                     _storageDevicesService.AddStorageDevice(settings.PrimaryFolder);
                 }
 
                 existSettings.PrimaryFolder = settings.PrimaryFolder;
 
-                if (string.IsNullOrEmpty(existSettings.BackupFolder) && !string.IsNullOrEmpty(settings.BackupFolder))
+                if (existSettings.BackupFolder != settings.BackupFolder)
                 {
                     _storageDevicesService.AddStorageDevice(settings.BackupFolder);
                 }
@@ -442,6 +443,8 @@ namespace PrireNia.Engine
             {
                 try
                 {
+                    _faxWatchers.ForEach(fw => fw.Dispose());
+
                     _storageDevicesService.FreeSpaceChanged -= OnStorageDevicesFreeSpaceChanged;
                     _storageDevicesService.Dispose();
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using PrireNia.Common;
 using PrireNia.Common.Dto;
 using PrireNia.Common.Services.Ipc;
@@ -106,7 +107,7 @@ namespace PrireNia.Tests
         }
 
         [Fact]
-        public void FaxesStayOnTheAccountUnlessRemovalIsAsked()
+        public void FaxesStayOnTheAccountUnlessRemovalIsAskedAndACopyIsSaved()
         {
             var faxService = new FakeFaxService();
             faxService.Faxes.Add(new FaxIdItem { Id = "fax-1", Date = FaxDate });
@@ -121,6 +122,38 @@ namespace PrireNia.Tests
 
             Assert.Empty(faxService.Removed);
             Assert.Single(Directory.GetFiles(line.BackupFolder));
+
+            EngineHost.DeleteSettings();
+            var unsaved = EngineHost.NewLine(saveEnabled: true, removeAfterSave: true);
+            unsaved.PrimaryFolder = unsaved.BackupFolder = Path.Combine(unsaved.PrimaryFolder, "missing");
+            using (var dashboard = new DashboardPipe())
+            using (var host = new EngineHost(faxService))
+            {
+                host.ServiceTransmitter.SendMessage("SetFaxUiSettings", unsaved);
+                Assert.Equal(0, dashboard.WaitFor("FaxProcessInfoCmd").GetData<FaxProcessInfo>().SavedFilesCount);
+            }
+
+            Assert.Empty(faxService.Removed);
+        }
+
+        [Fact]
+        public void StoppedEngineStopsTheFaxPassThatIsRunning()
+        {
+            var faxService = new FakeFaxService();
+            faxService.Faxes.Add(new FaxIdItem { Id = "fax-1", Date = FaxDate });
+            faxService.ListGate.Reset();
+
+            using (var host = new EngineHost(faxService))
+            {
+                host.ServiceTransmitter.SendMessage("SetFaxUiSettings", EngineHost.NewLine(saveEnabled: true, removeAfterSave: true));
+                EngineHost.WaitUntil(() => faxService.ListCalls == 1);
+                host.Engine.Stop();
+                faxService.ListGate.Set();
+            }
+
+            Thread.Sleep(500);
+            Assert.Equal(0, faxService.Downloads);
+            Assert.Empty(faxService.Removed);
         }
 
         [Fact]

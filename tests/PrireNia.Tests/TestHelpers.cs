@@ -27,7 +27,9 @@ namespace PrireNia.Tests
     {
         public readonly List<FaxIdItem> Faxes = new List<FaxIdItem>();
         public readonly List<string> Removed = new List<string>();
+        public readonly ManualResetEventSlim ListGate = new ManualResetEventSlim(true);
         public int Downloads;
+        public int ListCalls;
 
         public bool Authenticate(string userName, string password) => true;
 
@@ -40,6 +42,10 @@ namespace PrireNia.Tests
         public Task<(FaxDocument[] list, string error)> GetFaxList(string userName, string password, Guid faxDeviceId,
             DateTime startDate, bool inbound, CancellationToken cancelToken)
         {
+            // As the REST client does, a call that returns after a cancel throws.
+            Interlocked.Increment(ref ListCalls);
+            ListGate.Wait();
+            cancelToken.ThrowIfCancellationRequested();
             lock (Faxes)
                 return Task.FromResult((Faxes.Where(f => f.Date >= startDate).Select(f => new FaxDocument { ItemId = f }).ToArray(), (string)null));
         }

@@ -81,7 +81,9 @@ namespace PrireNia.Engine.Services
             // below.
             sd.Initialize();
             sd.FreeSpaceChanged += OnStorageDeviceFreeSpaceChanged;
-            _storageDevices.Add(sd);
+            // Locked against the one-second watcher, which walks the list under the same lock.
+            lock (_storageDevices)
+                _storageDevices.Add(sd);
             // The first registered device starts polling. Later calls return early.
             StartWatch();
             _logService.Trace($"Storage device {sd.Name} added successfully");
@@ -131,12 +133,15 @@ namespace PrireNia.Engine.Services
         /// </summary>
         private Task CheckFreeSpaces(CancellationToken cancelToken)
         {
-            foreach (var sd in _storageDevices)
+            lock (_storageDevices)
             {
-                sd.RefreshFreeSpace();
-                // Cancellation is checked after each device, so stopping waits for at most one
-                // refresh.
-                cancelToken.ThrowIfCancellationRequested();
+                foreach (var sd in _storageDevices)
+                {
+                    sd.RefreshFreeSpace();
+                    // Cancellation is checked after each device, so stopping waits for at most one
+                    // refresh.
+                    cancelToken.ThrowIfCancellationRequested();
+                }
             }
 
             return Task.CompletedTask;

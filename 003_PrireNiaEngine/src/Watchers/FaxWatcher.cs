@@ -151,7 +151,7 @@ namespace PrireNia.Engine.Watchers
                 PrintErrorOccurs = false
             };
             // With an empty or failed list, no dates are saved. Listeners still receive the
-            // unchanged info, or the resync finish.
+            // unchanged info, the resync finish, or for a failed resync list its error.
             if (faxList != null && faxList.Length != 0)
             {
                 await ProcessFaxList(faxProcessInfo, faxList, devMessagePrefix, enoughPrimarySpace,
@@ -162,7 +162,12 @@ namespace PrireNia.Engine.Watchers
 
             // A resync pass raises ResyncFinished instead of FaxListProcessed and clears
             // _isResync, so the next timed pass runs as normal.
-            if (_isResync)
+            if (_isResync && faxList == null)
+            {
+                _isResync = false;
+                ResyncErrorOccured?.Invoke(this, "Couldn't get fax list");
+            }
+            else if (_isResync)
                 SendResyncFinishedData(faxList, devMessagePrefix);
             else
                 FaxListProcessed?.Invoke(this, faxProcessInfo);
@@ -311,15 +316,16 @@ namespace PrireNia.Engine.Watchers
                     if (faxDocumentPages == null || faxDocumentPages.Length == 0)
                         continue;
 
+                    var savedCopies = 0;
                     if (_settings.IsSaveEnabled)
                     {
-                        // Only primary-folder saves count toward SavedFilesCount. A backup save is
-                        // attempted, but its result is ignored.
+                        // Only primary-folder saves count toward SavedFilesCount. A backup save
+                        // counts only as a copy for the removal below.
                         if (enoughPrimarySpace)
-                            faxProcessInfo.SavedFilesCount += SaveFaxFiles(faxDocumentPages, fileName, docMessagePrefix,
+                            faxProcessInfo.SavedFilesCount += savedCopies = SaveFaxFiles(faxDocumentPages, fileName, docMessagePrefix,
                                 true);
                         if (enoughBackupSpace)
-                            SaveFaxFiles(faxDocumentPages, fileName, docMessagePrefix, false);
+                            savedCopies += SaveFaxFiles(faxDocumentPages, fileName, docMessagePrefix, false);
 
                         faxProcessInfo.LastSaveDate = DateTime.Now;
                     }
@@ -338,9 +344,9 @@ namespace PrireNia.Engine.Watchers
                         faxProcessInfo.LastPrintDate = DateTime.Now;
                     }
 
-                    // A fax is removed from the account only when saving is enabled. The removal
-                    // is not conditioned on either write having succeeded.
-                    if (_settings.RemoveFaxAfterSave && _settings.IsSaveEnabled)
+                    // A fax is removed from the account only when saving is enabled and at least
+                    // one copy of it was written.
+                    if (_settings.RemoveFaxAfterSave && _settings.IsSaveEnabled && savedCopies > 0)
                     {
                         await _faxService.MarkFaxDocumentAsRemoved(
                             _settings.UserName,
@@ -609,6 +615,7 @@ namespace PrireNia.Engine.Watchers
                     var image = Image.FromStream(stream);
                     var point = new Point(0, 0);
                     e.Graphics.DrawImage(image, point);
+                    image.Dispose();
                 };
 
                 printDocument.Print();
