@@ -172,7 +172,8 @@ namespace PrireNia.Common.Watchers
             catch (Exception ex)
             {
                 HandleWatchException(ex);
-                _refreshHandler.Set();
+                // Dispose may already have released and cleared the handle after its wait ran out.
+                _refreshHandler?.Set();
             }
             return cancelToken.IsCancellationRequested;
         }
